@@ -122,7 +122,7 @@ namespace Ixledor.Library
         private static RegistryKey CreateRegistryKey(IntPtr hkey, bool writable, bool ownsHandle = false)
         {
             Type type = typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid);
-            var SafeHandleInternals = type.Assembly.GetType("Microsoft.Win32.SafeHandleInternals");
+            var SafeHandleInternals = type.Assembly.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
 
             var safeRegistryHandles = SafeHandleInternals.GetConstructor(
                 BindingFlags.Instance | BindingFlags.NonPublic,
