@@ -119,7 +119,7 @@ namespace Ixledor.Library
             return hkey;
         }
 
-        private static RegistryKey CreateRegistryKey(IntPtr hkey, bool writable, bool ownsHandle = false)
+        private static RegistryKey CreateRegistryKey(IntPtr hkey, bool writable, bool ownsHandle = true)
         {
             Type type = typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid);
             var SafeHandleInternals = type.Assembly.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
@@ -178,7 +178,7 @@ namespace Ixledor.Library
             try
             {
                 RegistryKey rk = location.OpenSubKey(path, true);
-                result = (string)rk.GetValue(key) ?? string.Empty;
+                result = (string)rk?.GetValue(key) ?? string.Empty;
 
                 if (result == string.Empty)
                 {
@@ -194,7 +194,7 @@ namespace Ixledor.Library
 				else
                 	rk.SetValue(key, value);
 
-                rk.Close();
+                rk?.Close();
             }
             catch (Exception ex)
             {
@@ -264,9 +264,9 @@ namespace Ixledor.Library
             {
                 RegistryKey rk = location.OpenSubKey(path);
 
-                object value = rk.GetValue(key);
+                object value = rk?.GetValue(key);
 
-                rk.Close();
+                rk?.Close();
 
                 if (value != null)
                     result = (int)value;
