@@ -73,9 +73,9 @@ namespace Ixledor.Library
             if (key == null || GetHkey(key) == IntPtr.Zero)
                 return null;
 
-            int rights = 0x20000 | 0x0001 | 0x0008 | 0x0010;
+            int rights = (int)RegSAM.Read;
             if (writable)
-                rights = 0x20000 | 0x0002 | 0x0004;
+                rights = (int)RegSAM.Write;
 
             int result;
             int ret = RegOpenKeyEx(GetHkey(key), subkey, 0, rights | (int)otherFlags, out result);
@@ -91,9 +91,9 @@ namespace Ixledor.Library
             if (key == null || GetHkey(key) == IntPtr.Zero)
                 return null;
 
-            int rights = 0x20000 | 0x0001 | 0x0008 | 0x0010;
+            int rights = (int)RegSAM.Read;
             if (writable)
-                rights = 0x20000 | 0x0002 | 0x0004;
+                rights = (int)RegSAM.Write;
 
             int result;
             int disposition;
