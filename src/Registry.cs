@@ -82,8 +82,7 @@ namespace Ixledor.Library
             if (ret != 0)
                 throw new Exception("RegOpenKeyEx failed", new Win32Exception(ret));
 
-            RegistryKey regKey = CreateRegistryKey((IntPtr)result, writable);
-            return regKey;
+            return CreateRegistryKey((IntPtr)result, writable);
         }
 
         private static RegistryKey CreateSubKey(RegistryKey key, string subkey, bool writable, RegSAM otherFlags)
@@ -103,40 +102,31 @@ namespace Ixledor.Library
             if (ret != 0)
                 throw new Exception("RegOpenKeyEx failed", new Win32Exception(ret));
 
-            RegistryKey regKey = CreateRegistryKey((IntPtr)result, writable);
-            return regKey;
+            return CreateRegistryKey((IntPtr)result, writable);
         }
 
         private static IntPtr GetHkey(RegistryKey key)
         {
-            Type type = typeof(RegistryKey);
-            FieldInfo fi = type.GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo fi = typeof(RegistryKey).GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            SafeHandle hKey = (SafeHandle)fi.GetValue(key);
-
-            IntPtr hkey = hKey.DangerousGetHandle();
-
-            return hkey;
+            return ((SafeHandle)fi.GetValue(key)).DangerousGetHandle();
         }
 
         private static RegistryKey CreateRegistryKey(IntPtr hkey, bool writable, bool ownsHandle = true)
         {
-            Type type = typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid);
-            var SafeHandleInternals = type.Assembly.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
+            var safeRegistryHandleType = typeof(Microsoft.Win32.SafeHandles.SafeHandleZeroOrMinusOneIsInvalid).Assembly.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
 
-            var safeRegistryHandles = SafeHandleInternals.GetConstructor(
+            var safeRegistryHandle = safeRegistryHandleType.GetConstructor(
                 BindingFlags.Instance | BindingFlags.NonPublic,
                 null,
                 new Type[] { typeof(IntPtr), typeof(bool) },
                 null).Invoke(new object[] { hkey, ownsHandle });
 
-            RegistryKey result = (RegistryKey)typeof(RegistryKey).GetConstructor(
+            return (RegistryKey)typeof(RegistryKey).GetConstructor(
                 BindingFlags.Instance | BindingFlags.NonPublic,
                 null,
-                new Type[] { SafeHandleInternals, typeof(bool) },
-                null).Invoke(new object[] { safeRegistryHandles, writable });
-
-            return result;
+                new Type[] { safeRegistryHandleType, typeof(bool) },
+                null).Invoke(new object[] { safeRegistryHandle, writable });
         }
 
         public static string ReadString(RegistryKey location, string path, string key)
@@ -226,7 +216,6 @@ namespace Ixledor.Library
 
         public static void DeleteKey(RegistryKey location, string path, string key)
         {
-            string returnMessage = string.Empty;
             try
             {
                 var rk = OpenSubKey(location, path, true, RegSAM.WOW64_64Key);
@@ -242,7 +231,6 @@ namespace Ixledor.Library
 
         public static void DeleteValue(RegistryKey location, string path, string key)
         {
-            string returnMessage = string.Empty;
             try
             {
                 var rk = OpenSubKey(location, path, true, RegSAM.WOW64_64Key);
