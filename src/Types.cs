@@ -53,8 +53,7 @@ namespace Ixledor.Library
                     }
 
                     //not found, so add it to the collection
-                    SaveableDictEntry newEntry = new SaveableDictEntry(key, value);
-                    list.Add(newEntry);
+                    list.Add(new SaveableDictEntry(key, value));
                 }
             }
 
